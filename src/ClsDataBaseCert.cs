@@ -1,0 +1,80 @@
+using System;
+using Microsoft.Win32;
+
+namespace telberix
+{
+	public partial class ClsDataBaseCert
+	{
+		static com.ms.wfc.data.Connection conn;
+		static String strDriver;
+		static String strUrl;
+		static String strUserPass;
+		static String strDirName;
+
+		public static com.ms.wfc.data.Connection getConn()
+		{
+			return conn;
+
+		}
+
+		static void UpgradeDB()
+		{
+			// list() returns null when the directory is missing or unreadable; in that case
+			// nothing is upgraded and no dialog is shown.
+			String[] list = new java.io.File(strDirName).list();
+			if(list == null)return;
+
+			java.util.Vector vConverList = new java.util.Vector();            
+            int i = list.Length;
+            int i2;
+            String str;
+            int i3;
+            int i4;
+            int i5;
+            String str2;
+            // Insertion sort on lower-cased names puts the scripts in ascending ordinal order, so
+            // "a.sql", "c.sql", "b.sql" run as a, b, c. Names that only differ by case sort as
+            // equal.
+            for (i2 = 0; i2 < i; i2 = i2 + 1) {
+                if (list[i2].ToLower().EndsWith(".sql")) {
+                    str = list[i2].ToLower();
+                    i3 = vConverList.size();
+                    i4 = -1;
+                    for (i5 = 0; i5 < i3; i5 = i5 + 1) {
+                        str2 = (String)vConverList.elementAt(i5);
+                        if (str.CompareTo(str2) < 0) {
+                            i4 = i5;
+                            break;
+                        }
+                    }
+                    if (i4 == -1) vConverList.addElement(str); else vConverList.insertElementAt(str, i4);
+                }
+            }
+
+			DlgWait dlgWait = new DlgWait();
+
+			i= vConverList.size();
+			if(i>0)
+			{
+				// The wait dialog and the warning only appear when at least one .sql file was
+				// found.
+				dlgWait.Show();
+				global::System.Windows.Forms.MessageBox.Show("iDecl电子申报系统将要更新数据库，在更新期间可能会引起iDecl长时间没有响应，\r\n 请不要关闭计算机，稍等几分钟即可完成更新工作！","提示",global::System.Windows.Forms.MessageBoxButtons.OK,global::System.Windows.Forms.MessageBoxIcon.Exclamation);
+			}
+
+			for(int j=0;j<i;j++)
+			{
+				String filename = (String) vConverList.elementAt(j);
+				filename = strDirName + "\\" + filename;
+				ExeSQLFile(filename);
+				// Each script is deleted right after it runs, so it is not applied again on the
+				// next start. If ExeSQLFile throws, the loop stops and the remaining files are
+				// kept.
+				new java.io.File(filename).delete();
+			}
+
+			if(i>0)
+				dlgWait.Close();
+		}
+	}
+}

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using com.ms.wfc.html;
-using telberix.upgrade;
 namespace telberix
 {
 	/// <summary>

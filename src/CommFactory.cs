@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using com.ms.wfc.core;
 using telberix.netLib;
 using telberix.webservice;
 namespace telberix

@@ -196,6 +196,17 @@ namespace telberix
             this.ResumeLayout(false);
         }
 
+        /// <summary>
+        /// Called from the worker thread, runs the method on the dialog's own thread instead and
+        /// returns true, so controls are only touched by the thread that made them.
+        /// </summary>
+        private bool invoked(MethodInvoker method)
+        {
+            if (!InvokeRequired) return false;
+            Invoke(method);
+            return true;
+        }
+
         public virtual void setName(string strName)
         {
             this.strName = strName;
@@ -212,12 +223,14 @@ namespace telberix
         /// </summary>
         public virtual void LockForm()
         {
+            if (invoked(delegate { LockForm(); })) return;
             btnContinue.Enabled = false;
             btnClose.Enabled = false;
         }
 
         public virtual void UnlockForm()
         {
+            if (invoked(delegate { UnlockForm(); })) return;
             btnContinue.Enabled = true;
             btnClose.Enabled = true;
         }
@@ -239,6 +252,7 @@ namespace telberix
         /// </summary>
         public virtual void showMessage(string strInfo)
         {
+            if (invoked(delegate { showMessage(strInfo); })) return;
             lblInfo.ForeColor = Color.Black;
             lblInfo.Text = strInfo;
             if (strInfo == "\r\n")
@@ -264,6 +278,7 @@ namespace telberix
         /// </summary>
         public virtual void showWarning(string strInfo)
         {
+            if (invoked(delegate { showWarning(strInfo); })) return;
             lblInfo.ForeColor = Color.Blue;
             lblInfo.Text = strInfo;
             if (strInfo == "\r\n")
@@ -305,6 +320,7 @@ namespace telberix
         /// </summary>
         public virtual void setShowPos(int nPos)
         {
+            if (invoked(delegate { setShowPos(nPos); })) return;
             int nIndex = tabControl.SelectedIndex;
             if (nIndex == nPos)
             {
@@ -340,11 +356,13 @@ namespace telberix
         /// </summary>
         public virtual void showProgress(int nValue)
         {
+            if (invoked(delegate { showProgress(nValue); })) return;
             pgbStatus.Value = nValue;
         }
 
         public virtual void setProgress(int nValue)
         {
+            if (invoked(delegate { setProgress(nValue); })) return;
             pgbStatus.Maximum = nValue;
         }
 
@@ -354,6 +372,7 @@ namespace telberix
         /// </summary>
         public virtual void execUpgrade()
         {
+            if (invoked(delegate { execUpgrade(); })) return;
             java.util.Vector moduleList = new java.util.Vector();
             java.util.Vector currentList = GlobalParam.getModuleList();
             int nSize = currentList.size();
@@ -381,6 +400,11 @@ namespace telberix
         private void DlgCommInfo_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = !btnContinue.Enabled;
+        }
+
+        private void DlgCommInfo_Closed(object sender, EventArgs e)
+        {
+            stmt = null;
         }
 
         private void tabControl_SelectedIndexChanged(object sender, EventArgs e)

@@ -1,0 +1,11 @@
+CREATE TABLE IF NOT EXISTS CommInfo (
+	StatusFlag INTEGER NOT NULL DEFAULT 0,
+	BusinessID TEXT, SendContent TEXT, Subject TEXT, SendTime TEXT,
+	X_Sender TEXT, X_Receiver TEXT, X_SenderUID TEXT, X_SNRF TEXT, X_APRF TEXT,
+	X_SVRF TEXT, X_SNRFR TEXT, X_SUBAPRF TEXT, X_RecvTime TEXT,
+	User_log_id TEXT, X_Mailer TEXT, X_MessageID TEXT
+);
+CREATE TABLE IF NOT EXISTS ModuleInfo (ModuleID TEXT PRIMARY KEY, ModuleVersion TEXT);
+INSERT OR IGNORE INTO ModuleInfo VALUES ('module20', '1.0');
+INSERT OR IGNORE INTO ModuleInfo VALUES ('module21', '1.0');
+INSERT OR IGNORE INTO ModuleInfo VALUES ('module22', '1.0');

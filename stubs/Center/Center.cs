@@ -184,19 +184,17 @@ public class Center
 	byte[] upgrade(string strModule, string strVersion, HttpListenerResponse response)
 	{
 		string strDir = Path.Combine(strDataDir, "modules"), strBest = null;
-		Version best = version(strVersion);
 		if (Directory.Exists(strDir))
 		{
 			foreach (string strFile in Directory.GetFiles(strDir, strModule + "_*.dll"))
 			{
-				string strName = Path.GetFileNameWithoutExtension(strFile);
-				Version found = version(strName.Substring(strModule.Length + 1));
-				if (found > best) { best = found; strBest = strFile; }
+				string strFound = Path.GetFileNameWithoutExtension(strFile).Substring(strModule.Length + 1);
+				if (version(strFound) > version(strBest ?? strVersion)) strBest = strFound;
 			}
 		}
 		if (strBest == null) return null;
-		response.Headers["X-Version"] = Path.GetFileNameWithoutExtension(strBest).Substring(strModule.Length + 1);
-		return File.ReadAllBytes(strBest);
+		response.Headers["X-Version"] = strBest;
+		return File.ReadAllBytes(Path.Combine(strDir, strModule + "_" + strBest + ".dll"));
 	}
 
 	void serveSmtp(TextReader reader, TextWriter writer)

@@ -62,19 +62,24 @@ namespace telberix
 				global::System.Windows.Forms.MessageBox.Show("iDecl电子申报系统将要更新数据库，在更新期间可能会引起iDecl长时间没有响应，\r\n 请不要关闭计算机，稍等几分钟即可完成更新工作！","提示",global::System.Windows.Forms.MessageBoxButtons.OK,global::System.Windows.Forms.MessageBoxIcon.Exclamation);
 			}
 
-			for(int j=0;j<i;j++)
+			try
 			{
-				String filename = (String) vConverList.elementAt(j);
-				filename = strDirName + "\\" + filename;
-				ExeSQLFile(filename);
-				// Each script is deleted right after it runs, so it is not applied again on the
-				// next start. If ExeSQLFile throws, the loop stops and the remaining files are
-				// kept.
-				new java.io.File(filename).delete();
+				for(int j=0;j<i;j++)
+				{
+					String filename = (String) vConverList.elementAt(j);
+					filename = strDirName + "\\" + filename;
+					ExeSQLFile(filename);
+					// Each script is deleted right after it runs, so it is not applied again on the
+					// next start. If ExeSQLFile throws, the loop stops and the remaining files are
+					// kept.
+					new java.io.File(filename).delete();
+				}
 			}
-
-			if(i>0)
-				dlgWait.Close();
+			finally
+			{
+				if(i>0)
+					dlgWait.Close();
+			}
 		}
 	}
 }

@@ -478,8 +478,8 @@ namespace telberix
             {
                 frmParent.LockForm();
                 CommInterface comm = CommFactory.Create(frmParent);
-                frmParent.Show();
-                frmParent.Update();
+                frmParent.Invoke(new MethodInvoker(frmParent.Show));
+                frmParent.Invoke(new MethodInvoker(frmParent.Update));
                 // If initialisation fails, the form is unlocked and the error tab shown; no data
                 // is sent and no update is attempted.
                 int nResult = comm.InitComm();
@@ -556,7 +556,7 @@ namespace telberix
                         owner.execUpgrade();
                         File.Delete(strErrFile);
                     }
-                    GlobalParam.setNeedUpgrade(true);
+                    GlobalParam.setNeedUpgrade(false);
                     // Any exception from the licence download counts as failure, -1, so the thread
                     // still unlocks the form.
                     try

@@ -109,13 +109,15 @@ namespace telberix
         {
             strRegNo = txtRegNo.Text.Trim();
             // Trimming happens first, so input made only of spaces counts as empty and keeps the
-            // dialog open.
+            // dialog open; a rejected value gives way to the original number again.
             if (strRegNo == "")
             {
+                strRegNo = strOldNo;
                 MessageBox.Show(this, "注册号码不能为空！", "信息提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else if (strRegNo.Length > 10)
             {
+                strRegNo = strOldNo;
                 MessageBox.Show(this, "注册号码长度不符！", "信息提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else

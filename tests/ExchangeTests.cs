@@ -43,6 +43,11 @@ public class ExchangeTests : TestBase
 			Assert.Equal("1.2", query("SELECT ModuleVersion AS v FROM ModuleInfo WHERE ModuleID = 'module20'"));
 			Assert.False(File.Exists(strErrFile));
 			Assert.True(dlg.bPublicInfo);
+			// the update ran once: Continue exchanges again without the upgrade and licence steps
+			find<Button>(dlg, "btnContinue").PerformClick();
+			waitFor(() => java.lang.Thread.activeCount() == 0 && find<Button>(dlg, "btnClose").Enabled);
+			Assert.Equal(0, find<TabControl>(dlg, "tabControl").SelectedIndex);
+			Assert.DoesNotContain("共收到", find<TextBox>(dlg, "txtInfo").Text);
 			find<Button>(dlg, "btnClose").PerformClick();
 			waitFor(() => dlg.IsDisposed);
 		});

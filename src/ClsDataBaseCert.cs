@@ -25,36 +25,27 @@ namespace telberix
 			if(list == null)return;
 
 			java.util.Vector vConverList = new java.util.Vector();            
-            int i = list.Length;
-            int i2;
-            String str;
-            int i3;
-            int i4;
-            int i5;
-            String str2;
             // Insertion sort on lower-cased names puts the scripts in ascending ordinal order, so
             // "a.sql", "c.sql", "b.sql" run as a, b, c. Names that only differ by case sort as
             // equal.
-            for (i2 = 0; i2 < i; i2 = i2 + 1) {
-                if (list[i2].ToLower().EndsWith(".sql")) {
-                    str = list[i2].ToLower();
-                    i3 = vConverList.size();
-                    i4 = -1;
-                    for (i5 = 0; i5 < i3; i5 = i5 + 1) {
-                        str2 = (String)vConverList.elementAt(i5);
-                        if (str.CompareTo(str2) < 0) {
-                            i4 = i5;
+            for (int nIndex = 0; nIndex < list.Length; nIndex++) {
+                if (list[nIndex].ToLower().EndsWith(".sql")) {
+                    String strName = list[nIndex].ToLower();
+                    int nInsertAt = -1;
+                    for (int nPos = 0; nPos < vConverList.size(); nPos++) {
+                        if (strName.CompareTo((String)vConverList.elementAt(nPos)) < 0) {
+                            nInsertAt = nPos;
                             break;
                         }
                     }
-                    if (i4 == -1) vConverList.addElement(str); else vConverList.insertElementAt(str, i4);
+                    if (nInsertAt == -1) vConverList.addElement(strName); else vConverList.insertElementAt(strName, nInsertAt);
                 }
             }
 
 			DlgWait dlgWait = new DlgWait();
 
-			i= vConverList.size();
-			if(i>0)
+			int nCount = vConverList.size();
+			if(nCount>0)
 			{
 				// The wait dialog and the warning only appear when at least one .sql file was
 				// found.
@@ -64,7 +55,7 @@ namespace telberix
 
 			try
 			{
-				for(int j=0;j<i;j++)
+				for(int j=0;j<nCount;j++)
 				{
 					String filename = (String) vConverList.elementAt(j);
 					filename = strDirName + "\\" + filename;
@@ -77,7 +68,7 @@ namespace telberix
 			}
 			finally
 			{
-				if(i>0)
+				if(nCount>0)
 					dlgWait.Close();
 			}
 		}

@@ -101,10 +101,6 @@ namespace telberix
 			strUser_log_id = "";
 			strX_Mailer = "";
 			strX_MessageID = "";
-			// These null assignments are overwritten at once for stmt; rtst stays null until a
-			// query fills it.
-			stmt = null;
-			rtst = null;
 			// The command is bound to the shared static connection returned by
 			// ClsDataBaseCert.getConn(), so the connection must already be set before a
 			// ClsCommInfo is created, or the command gets no usable connection.

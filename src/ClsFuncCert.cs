@@ -14,7 +14,6 @@ namespace telberix
         public static bool getCanClose() {
             // Closing is refused while any of module20, module21 or module22 has FrameStartup set
             // to true. Other modules are ignored.
-            bool STARTUP = true;
             java.util.Vector moduleArray = GlobalParam.getModuleList();
             int size = moduleArray.size();
 
@@ -25,7 +24,7 @@ namespace telberix
                 // module_id is dereferenced directly, so every ModuleInfoStruct in the list needs
                 // a non-null ModuleID.
                 if (module_id.Equals("module20") || module_id.Equals("module21") || module_id.Equals("module22"))
-                    if (module_info.FrameStartup == STARTUP)
+                    if (module_info.FrameStartup)
                         return false;
             }
             return true;

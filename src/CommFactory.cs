@@ -9,7 +9,7 @@ namespace telberix
 	public class CommFactory
 	{
 		/// <summary>
-		/// These static fields are not used by any method shown in this class.
+		/// These static fields are not used by any method of this class.
 		/// </summary>
 		private static com.ms.wfc.data.Command stmt = null;
 		private static com.ms.wfc.data.Recordset rtst = null;
@@ -24,8 +24,7 @@ namespace telberix
 		/// <returns></returns>
 		public static CommWebService CreateWebServiceComm(DlgCommInfo DispForm)
 		{
-			CommWebService tempCom = new CommWebService(DispForm);
-			return tempCom;
+			return new CommWebService(DispForm);
 		}
 		/// <summary>
 		/// 建立通讯接口，通过邮件方式发送：主要用于离线申报，只发送文件包
@@ -34,8 +33,7 @@ namespace telberix
 		/// <returns></returns>
 		public static CommSmtpPop3 CreateCommSmtpPop3(DlgCommInfo DispForm)
 		{
-			CommSmtpPop3 tempCom = new CommSmtpPop3(DispForm);
-			return tempCom;
+			return new CommSmtpPop3(DispForm);
 		}
         /// <summary>
         /// 建立通讯接口，通过Post方式实现：包括数据包和文件包的发送与处理
@@ -43,8 +41,7 @@ namespace telberix
         /// <param name="DispForm"></param>
         /// <returns></returns>
         public static CommPost CreatePostComm(DlgCommInfo DispForm) {
-            CommPost tempCom = new CommPost(DispForm);
-            return tempCom;
+            return new CommPost(DispForm);
         }
         
 		/// <summary>

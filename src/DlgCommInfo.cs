@@ -469,7 +469,6 @@ namespace telberix
             public InnerThread(DlgCommInfo owner, DlgCommInfo frmParent)
             {
                 this.owner = owner;
-                this.frmParent = null;
                 setName("DlgCommInfo$InnerThread");
                 this.frmParent = frmParent;
             }
